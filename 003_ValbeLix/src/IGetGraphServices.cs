@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using BELSAVELGraphService.Interfaces;
+
+
+namespace ValbeLix
+{
+    public interface IGetGraphServices
+    {
+        List<IGraphService> GetGraphServices();
+    }
+}

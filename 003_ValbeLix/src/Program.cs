@@ -1,0 +1,17 @@
+using System.ServiceProcess;
+
+namespace ValbeLix
+{
+    internal static class Program
+    {
+        private static void Main()
+        {
+            ServiceBase.Run(new ServiceBase[]
+            {
+                new SmtpEmailService()
+            });
+        }
+
+
+    }
+}
