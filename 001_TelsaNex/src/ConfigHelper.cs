@@ -73,6 +73,11 @@ namespace TelsaNex
 			}
 		}
 
+		public static string GetBuffPath(string fileName)
+		{
+			return Path.Combine(SENDDIR, fileName);
+		}
+
 		public static string SENDDIR
 		{
 			get

@@ -7,10 +7,6 @@ using LoggerLibrary;
 
 namespace ValbeLix
 {
-    public interface IEmlSendHandler
-    {
-        Task<bool> SendEmailAsync(Message message);
-    }
     public class EmlSendHandler : IEmlSendHandler
     {
         private readonly IGraphService graphService;

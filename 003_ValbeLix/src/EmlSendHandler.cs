@@ -16,6 +16,10 @@ using BELSAVELGraphService.Interfaces;
 
 namespace ValbeLix
 {
+    public interface IEmlSendHandler
+    {
+        Task<bool> SendEmailAsync(Message message);
+    }
     class EmlSendHandler : IEmlSendHandler
     {
         private LoggerLibrary.ILogger _logger;

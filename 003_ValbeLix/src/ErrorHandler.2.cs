@@ -5,12 +5,6 @@ using LoggerLibrary;
 
 namespace ValbeLix
 {
-    public interface IErrorHandler
-    {
-        void HandleError(Exception ex, string fileName, string jobIDStr);
-        void HandleError(Exception ex, string jobIDStr = "");
-        void RemoveError(string jobIDStr);
-    }
 
     public class ErrorHandler : IErrorHandler
     {

@@ -16,6 +16,12 @@ using System.IO;
 
 namespace ValbeLix
 {
+    public interface IErrorHandler
+    {
+        void HandleError(Exception ex, string fileName, string jobIDStr);
+        void HandleError(Exception ex, string jobIDStr = "");
+        void RemoveError(string jobIDStr);
+    }
     public class ErrorHandler : IErrorHandler
     {
         private LoggerLibrary.ILogger _logger;

@@ -7,10 +7,6 @@ using LoggerLibrary;
 
 namespace ValbeLix
 {
-    public interface IKeyReminder
-    {
-        void RemiderIdle();
-    }
 
     public class KeyReminder : IKeyReminder
     {

@@ -11,6 +11,10 @@ using System.Threading;
 
 namespace ValbeLix
 {
+    public interface IKeyReminder
+    {
+        void RemiderIdle();
+    }
     public class KeyReminder : BaseIdleTask, IKeyReminder
     {
         private IEmlSendHandler _emlSendHandler;
