@@ -2,8 +2,9 @@
  * Sends Graph messages through a list of registered apps in round robin, moving to the next app
  * after every call whether or not the send succeeded. An app whose send fails with
  * ApplicationThrottled is set aside for 30 minutes, and the call returns false without retrying
- * the message here. When every app is set aside, the call sleeps five minutes, clears all marks
- * and returns false. Any other failure is rethrown with the app index.
+ * the message here; a call that lands on a set-aside app also returns false. When every app is
+ * set aside, the call sleeps five minutes, clears all marks and returns false. Any other failure
+ * is rethrown with the app index.
  */
 using System;
 using System.Collections.Generic;
@@ -61,6 +62,11 @@ namespace ValbeLix
                     if (!IsIndexThrottled(_servicIndex))
                     {
                         await _graphServices[_servicIndex].ApplicationClient().CreateEmailAndSendAnyUserAsync(message);
+                    }
+                    else
+                    {
+                        // Nothing was sent, so the caller keeps the message for the next app.
+                        success = false;
                     }
                 }
                 else
