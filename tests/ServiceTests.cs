@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Threading;
+using TelsaNex;
+using ValbeLix;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The service as Program builds it, started the way OnDebug starts it.</summary>
+    [Collection("data folder")]
+    public class ServiceTests
+    {
+        class RunningService : SmtpEmailService, IDisposable
+        {
+            public static RunningService Start(int port, string whitelist, string errorFrom = "", string errorTo = "")
+            {
+                DataFolder.Reset($"{{\"Port\":{port},\"ServerWhiteList\":[\"{whitelist}\"],\"ErrorMailFrom\":\"{errorFrom}\",\"ErrorMailTo\":\"{errorTo}\"}}");
+                var service = new RunningService();
+                service.OnDebug();
+                return service;
+            }
+
+            public new void Dispose()
+            {
+                OnStop();
+                Thread.Sleep(500);
+            }
+        }
+
+        [Fact]
+        public void RelaysAMailFromSmtpToTheGraphApp()
+        {
+            using (RunningService.Start(2601, "127.0.0.1"))
+            {
+                using (var smtp = new SmtpTalk(2601))
+                {
+                    Assert.StartsWith("220", smtp.Greeting);
+                    Assert.Equal("250 OK", smtp.Send("EHLO client"));
+                    Assert.Equal("250 OK", smtp.Send("MAIL FROM:<alice@example.org>"));
+                    Assert.Equal("250 OK", smtp.Send("RCPT TO:<bob@example.org>"));
+                    Assert.Equal("250 OK", smtp.Send("RCPT TO:<carol@example.org>"));
+                    Assert.StartsWith("354", smtp.Send("DATA"));
+                    Assert.Equal("250 OK", smtp.Send("From: Alice <alice@example.org>\r\nTo: Bob <bob@example.org>\r\nSubject: Quartalszahlen\r\n\r\nAnbei die Zahlen.\r\n."));
+                    Assert.Equal("221 Bye", smtp.Send("QUIT"));
+                }
+
+                string sent = DataFolder.WaitForOutbox("Quartalszahlen");
+                Assert.NotNull(sent);
+                dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(sent);
+                Assert.Equal("app-0", (string)json.ClientId);
+                Assert.Equal("alice@example.org", (string)json.Message.From.EmailAddress.Address);
+                Assert.Equal("bob@example.org", (string)json.Message.ToRecipients[0].EmailAddress.Address);
+                Assert.Equal("carol@example.org", (string)json.Message.BccRecipients[0].EmailAddress.Address);
+                Assert.Equal("Anbei die Zahlen.", (string)json.Message.Body.Content);
+                Assert.Empty(DataFolder.WaitFor(() => Directory.GetFiles(ConfigHelper.SENDDIR).Length == 0 ? new string[0] : null));
+                Assert.Contains("Email forwarded. From: alice@example.org", File.ReadAllText(ConfigHelper.GetLogFileName(DateTime.Now)));
+            }
+        }
+
+        [Fact]
+        public void AdmitsOnlyWhitelistedClients()
+        {
+            using (RunningService.Start(2602, "10.0.0.0/8"))
+            using (var smtp = new SmtpTalk(2602))
+            {
+                Assert.Equal("221 IP is not whitelisted", smtp.Greeting);
+            }
+            using (RunningService.Start(2603, "127.0.0.0/8"))
+            using (var smtp = new SmtpTalk(2603))
+            {
+                Assert.StartsWith("220", smtp.Greeting);
+                Assert.Equal("550 unknown command.", smtp.Send("HELP"));
+            }
+        }
+
+        [Fact]
+        public void MovesAMailThatCannotBeForwardedToErrAndReportsIt()
+        {
+            using (RunningService.Start(2604, "127.0.0.1", "relay@example.org", "admin@example.org"))
+            {
+                File.WriteAllText(Path.Combine(ConfigHelper.SENDDIR, "4711_buff.eml"), "To: bob@example.org\r\nSubject: ohne Absender\r\n\r\nText\r\n");
+
+                string report = DataFolder.WaitForOutbox("<Fehler>", "No sender available", "E-Mail.eml");
+                Assert.NotNull(report);
+                Assert.Contains("admin@example.org", report);
+                Assert.True(File.Exists(Path.Combine(ConfigHelper.ERRDIR, "4711_buff.eml")));
+                Assert.False(File.Exists(Path.Combine(ConfigHelper.SENDDIR, "4711_buff.eml")));
+            }
+        }
+    }
+}
