@@ -39,7 +39,7 @@ namespace BELSAVELGraphService
             foreach (string path in _paths)
             {
                 string clientId = Guid.NewGuid().ToString();
-                var app = new { ClientId = clientId, TenantId = _tenant, ClientSecret = Guid.NewGuid().ToString("N"), DisplayName = _appName, Access = _access };
+                var app = new AzureApplication { ClientId = clientId, TenantId = _tenant, ClientSecret = Guid.NewGuid().ToString("N"), DisplayName = _appName, Access = _access };
                 File.WriteAllText(path, JsonConvert.SerializeObject(app, Formatting.Indented));
                 clientIds.Add(clientId);
             }

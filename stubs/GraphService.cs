@@ -6,6 +6,7 @@
  * application file.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using BELSAVELGraphService.Interfaces;
@@ -29,6 +30,8 @@ namespace BELSAVELGraphService
         public string TenantId { get; set; }
         public string ClientSecret { get; set; }
         public string DisplayName { get; set; }
+        /// <summary>The permissions asked for at registration; the relay itself doesn't read them.</summary>
+        public List<object> Access { get; set; }
     }
 
     public class GraphService : IGraphService

@@ -16,7 +16,8 @@ namespace BELSAVELUpdateLib
         public static Task<(string, Version, bool)> CheckForNewVersionAsync(int major, int minor, int build, string product)
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateChecker.txt");
-            Version newest = new Version(major, minor, build);
+            Version current = new Version(major, minor, build);
+            Version newest = current;
             if (File.Exists(file))
             {
                 string line = File.ReadAllLines(file).Select(l => l.Split(' ')).Where(p => p.Length == 2 && p[0] == product).Select(p => p[1]).FirstOrDefault();
@@ -25,7 +26,7 @@ namespace BELSAVELUpdateLib
                     newest = Version.Parse(line);
                 }
             }
-            return Task.FromResult((product, newest, newest > new Version(major, minor, build)));
+            return Task.FromResult((product, newest, newest > current));
         }
     }
 }
