@@ -51,6 +51,9 @@ namespace Tests
 
         public static IEnumerable<Form> OpenForms() => Application.OpenForms.Cast<Form>().ToArray();
 
+        /// <summary>Closes the windows the form opened beside itself.</summary>
+        public void CloseAll(Func<Form, bool> which) => Do(() => OpenForms().Where(which).ToList().ForEach(f => f.Close()));
+
         /// <summary>Waits up to 20 seconds for the condition, checked on the UI thread.</summary>
         public bool WaitUntil(Func<bool> condition)
         {

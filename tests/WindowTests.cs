@@ -122,7 +122,7 @@ namespace Tests
                 Assert.Single(AppFiles());
                 Assert.Single(WindowHost.OpenForms(), f => f is TalroTia.WebBrowser);
                 Assert.DoesNotContain(WindowHost.OpenForms(), f => f is WaitBar);
-                window.Do(() => WindowHost.OpenForms().Where(f => f is TalroTia.WebBrowser).ToList().ForEach(f => f.Close()));
+                window.CloseAll(f => f is TalroTia.WebBrowser);
             }
             using (var window = new WindowHost())
             {
@@ -145,7 +145,7 @@ namespace Tests
                 Link(window, "No", typed);
                 Assert.True(window.WaitUntil(() => window.Find<Button>("azureBtn").Text == "Verknüpfung aufheben"));
                 Assert.Equal(made, AppFiles().Length);
-                window.Do(() => WindowHost.OpenForms().Where(f => f is TalroTia.WebBrowser).ToList().ForEach(f => f.Close()));
+                window.CloseAll(f => f is TalroTia.WebBrowser);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Tests
                 Assert.Contains(WindowHost.OpenForms(), f => f is LizenzWindow);
                 Form about = WindowHost.OpenForms().OfType<AboutWindow>().Single();
                 Assert.Equal("BELSAVEL - SmtpRelay\nVersion 2.0.27", about.Controls[0].Text);
-                window.Do(() => WindowHost.OpenForms().Where(f => f is LizenzWindow || f is AboutWindow).ToList().ForEach(f => f.Close()));
+                window.CloseAll(f => f is LizenzWindow || f is AboutWindow);
             }
         }
 
@@ -212,19 +212,20 @@ namespace Tests
         public void OffersANewerVersionAndStartsTheUpdater()
         {
             DataFolder.Reset(Config, 0);
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            File.WriteAllText(Path.Combine(dir, "UpdateChecker.txt"), "SmtpRelay 2.0.28\n");
-            File.Delete(Path.Combine(dir, "ITBUpdater.log"));
+            string newest = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateChecker.txt");
+            string updaterLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ITBUpdater.log");
+            File.WriteAllText(newest, "SmtpRelay 2.0.28\n");
+            File.Delete(updaterLog);
             try
             {
                 Assert.Equal(0, RunWindow("- Update Yes"));
-                string report = DataFolder.WaitFor(() => File.Exists(Path.Combine(dir, "ITBUpdater.log")) ? File.ReadAllText(Path.Combine(dir, "ITBUpdater.log")) : null);
+                string report = DataFolder.WaitFor(() => File.Exists(updaterLog) ? File.ReadAllText(updaterLog) : null);
                 Assert.Contains("update of SmtpRelay from version 2.0.27", report);
             }
             finally
             {
-                File.Delete(Path.Combine(dir, "UpdateChecker.txt"));
-                File.Delete(Path.Combine(dir, "ITBUpdater.log"));
+                File.Delete(newest);
+                File.Delete(updaterLog);
             }
         }
     }
