@@ -3,7 +3,7 @@
  * which can't be reached here. An application file (JSON: ClientId, TenantId, ClientSecret,
  * DisplayName) names one registered app; its client "delivers" a message on behalf of the sender
  * by writing it, with the app's ClientId, as one JSON file into the outbox folder beside the
- * application file.
+ * application file. A message without a sender address is refused, as the real service refuses it.
  */
 using System;
 using System.Collections.Generic;
@@ -73,6 +73,10 @@ namespace BELSAVELGraphService
 
         public Task CreateEmailAndSendAnyUserAsync(Message message)
         {
+            if (string.IsNullOrEmpty(message.From?.EmailAddress?.Address))
+            {
+                throw new Exception("The message has no sender address to send on behalf of.");
+            }
             Directory.CreateDirectory(_outbox);
             string text = JsonConvert.SerializeObject(new { ClientId = _clientId, Message = message }, Formatting.Indented);
             File.WriteAllText(Path.Combine(_outbox, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + Guid.NewGuid() + ".json"), text);

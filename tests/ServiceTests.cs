@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using TelsaNex;
 using ValbeLix;
@@ -86,6 +87,21 @@ namespace Tests
                 Assert.Contains("admin@example.org", report);
                 Assert.True(File.Exists(Path.Combine(ConfigHelper.ERRDIR, "4711_buff.eml")));
                 Assert.False(File.Exists(Path.Combine(ConfigHelper.SENDDIR, "4711_buff.eml")));
+
+                // An empty envelope sender passes the relay's checks; Graph refuses to send on behalf of nobody.
+                using (var smtp = new SmtpTalk(2604))
+                {
+                    smtp.Send("EHLO client");
+                    Assert.Equal("250 OK", smtp.Send("MAIL FROM:<>"));
+                    smtp.Send("RCPT TO:<bob@example.org>");
+                    smtp.Send("DATA");
+                    Assert.Equal("250 OK", smtp.Send("To: bob@example.org\r\nSubject: leerer Absender\r\n\r\nText\r\n."));
+                    smtp.Send("QUIT");
+                }
+                Assert.NotNull(DataFolder.WaitForOutbox("<Fehler>", "no sender address", "E-Mail.eml"));
+                Assert.Single(Directory.GetFiles(ConfigHelper.ERRDIR, "*#0_buff.eml"));
+                Assert.All(Directory.GetFiles(DataFolder.Outbox), f => Assert.Equal("relay@example.org",
+                    (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(f))["Message"]["From"]["EmailAddress"]["Address"]));
             }
         }
     }
