@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -102,6 +104,58 @@ namespace Tests
                 Assert.Single(Directory.GetFiles(ConfigHelper.ERRDIR, "*#0_buff.eml"));
                 Assert.All(Directory.GetFiles(DataFolder.Outbox), f => Assert.Equal("relay@example.org",
                     (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(f))["Message"]["From"]["EmailAddress"]["Address"]));
+            }
+        }
+
+        /// <summary>Runs Uninstall as installutil does; returns the texts of the boxes it showed.</summary>
+        static List<string> Uninstall()
+        {
+            int before = WindowHost.Answered.Count;
+            WindowHost.OnUiThread(() =>
+            {
+                using (WindowHost.AnswerOn("", "OK", untilStopped: true))
+                {
+                    new ProjectInstaller().Uninstall(new Hashtable());
+                }
+            });
+            return WindowHost.Answered.Skip(before).ToList();
+        }
+
+        [Fact]
+        public void UninstallRemovesTheAppsAndTheDataButKeepsThemForAnUpdate()
+        {
+            // AppRemover.exe and what it loads, as the window's setup puts them into INSTALLDIR.
+            string installDir = ConfigHelper.INSTALLDIR;
+            string root = installDir.Substring(0, installDir.LastIndexOf('\\'));
+            bool madeRoot = !Directory.Exists(root);
+            var copied = new[] { "AppRemover.exe", "Stubs.dll", "TelsaNex.dll", "Newtonsoft.Json.dll" }
+                .Where(f => !File.Exists(Path.Combine(installDir, f))).ToList();
+            Directory.CreateDirectory(installDir);
+            copied.ForEach(f => File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f), Path.Combine(installDir, f)));
+            try
+            {
+                // Without a service manager the stop fails with a box; a missing AppRemover would add another.
+                DataFolder.Reset("{}", applications: 2);
+                Assert.All(Uninstall(), box => Assert.StartsWith("Fehler beim versuch Service zu deinstallieren.", box));
+                Assert.False(Directory.Exists(ConfigHelper.DIRECTORY));
+
+                DataFolder.Reset("{}");
+                File.Create(ConfigHelper.DIRECTORY + "\\.update").Close();
+                Uninstall();
+                Assert.False(File.Exists(ConfigHelper.DIRECTORY + "\\.update"));
+                Assert.Single(ConfigHelper.ApplicationPaths);
+                Assert.True(Directory.Exists(ConfigHelper.SENDDIR));
+            }
+            finally
+            {
+                if (madeRoot)
+                {
+                    Directory.Delete(root, true);
+                }
+                else
+                {
+                    copied.ForEach(f => File.Delete(Path.Combine(installDir, f)));
+                }
             }
         }
     }

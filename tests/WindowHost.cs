@@ -20,6 +20,15 @@ namespace Tests
 
         public WindowHost()
         {
+            OnUiThread(() =>
+            {
+                Form = new SmtpRelayConfig();
+                Form.Show();
+            });
+        }
+
+        public static void OnUiThread(Action action)
+        {
             if (ui == null)
             {
                 var ready = new ManualResetEvent(false);
@@ -34,11 +43,7 @@ namespace Tests
                 thread.Start();
                 ready.WaitOne();
             }
-            ui.Invoke(new Action(() =>
-            {
-                Form = new SmtpRelayConfig();
-                Form.Show();
-            }));
+            ui.Invoke(action);
         }
 
         public void Do(Action action) => Form.Invoke(action);
@@ -72,7 +77,8 @@ namespace Tests
         /// <summary>The text of each dialog answered so far.</summary>
         public static List<string> Answered = new List<string>();
 
-        public static void AnswerOn(string title, string button, string input = null)
+        /// <summary>As Answer, on the current UI thread; untilStopped answers every such dialog until the timer is disposed.</summary>
+        public static System.Windows.Forms.Timer AnswerOn(string title, string button, string input = null, bool untilStopped = false)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -81,7 +87,10 @@ namespace Tests
                 Button target = dialog == null ? null : All(dialog).OfType<Button>().FirstOrDefault(b => b.Text == button);
                 if (target != null)
                 {
-                    timer.Dispose();
+                    if (!untilStopped)
+                    {
+                        timer.Dispose();
+                    }
                     // A message box keeps its text in a field of Mono's MessageBoxForm.
                     Answered.Add(dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog) as string ?? title);
                     if (input != null)
@@ -92,6 +101,7 @@ namespace Tests
                 }
             };
             timer.Start();
+            return timer;
         }
 
         static IEnumerable<Control> All(Control control)
