@@ -49,6 +49,21 @@ namespace Tests
             }
         }
 
+        class RecordingErrors : IErrorHandler
+        {
+            public List<string> JobIds = new List<string>();
+
+            public void HandleError(Exception ex, string fileName, string jobIDStr) => JobIds.Add(jobIDStr);
+
+            public void HandleError(Exception ex, string jobIDStr = "")
+            {
+            }
+
+            public void RemoveError(string jobIDStr)
+            {
+            }
+        }
+
         static Message Mail() => new Message { From = new Recipient { EmailAddress = new EmailAddress { Address = "a@example.org" } } };
 
         static (EmlSendHandler, CountingApp[]) Apps(int count)
@@ -101,6 +116,20 @@ namespace Tests
             Assert.Equal("E-Mail.eml", sender.Sent.Single().Attachments.Single().Name);
             Assert.True(File.Exists(Path.Combine(ConfigHelper.ERRDIR, "42_buff.eml")));
             Assert.False(File.Exists(ConfigHelper.GetBuffPath("42_buff.eml")));
+        }
+
+        [Fact]
+        public void SenderKeepsTheJobIdOfAFileWithoutOneOverItsFailures()
+        {
+            DataFolder.Reset("{}", 0);
+            File.WriteAllText(ConfigHelper.GetBuffPath("brief.eml"), "To: bob@example.org\r\nSubject: ohne Absender\r\n\r\nText\r\n");
+            var errors = new RecordingErrors();
+            var sender = new EmlSender(new Logger(), errors, new RecordingSender());
+            Task.Run(() => sender.SendIdle());
+            Assert.NotNull(DataFolder.WaitFor(() => errors.JobIds.Count >= 2 ? "" : null));
+            sender.StopWork = true;
+            // The error handler counts a file's failures by its job id.
+            Assert.Equal(errors.JobIds[0], errors.JobIds[1]);
         }
 
         static MsgReader.Mime.Message Parse(string mime) => new MsgReader.Mime.Message(Encoding.ASCII.GetBytes(mime));

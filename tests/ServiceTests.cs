@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using TelsaNex;
 using ValbeLix;
@@ -34,17 +36,26 @@ namespace Tests
         [Fact]
         public void RelaysAMailFromSmtpToTheGraphApp()
         {
+            // The port is still taken when the service starts: it listens once the port is free.
+            var taken = new TcpListener(IPAddress.Any, 2601);
+            taken.Start();
             using (RunningService.Start(2601, "127.0.0.1"))
             {
+                Assert.NotNull(DataFolder.WaitFor(() => File.ReadAllText(ConfigHelper.GetLogFileName(DateTime.Now)).Contains("ERROR initializing TCP") ? "" : null));
+                taken.Stop();
+                Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
                 using (var smtp = new SmtpTalk(2601))
                 {
                     Assert.StartsWith("220", smtp.Greeting);
                     Assert.Equal("250 OK", smtp.Send("EHLO client"));
+                    Assert.Equal("250 OK", smtp.Send("MAIL FROM:<mallory@example.org>"));
+                    Assert.Equal("250 OK", smtp.Send("RCPT TO:<dave@example.org>"));
+                    Assert.Equal("250 OK", smtp.Send("RSET"));
                     Assert.Equal("250 OK", smtp.Send("MAIL FROM:<alice@example.org>"));
                     Assert.Equal("250 OK", smtp.Send("RCPT TO:<bob@example.org>"));
                     Assert.Equal("250 OK", smtp.Send("RCPT TO:<carol@example.org>"));
                     Assert.StartsWith("354", smtp.Send("DATA"));
-                    Assert.Equal("250 OK", smtp.Send("From: Alice <alice@example.org>\r\nTo: Bob <bob@example.org>\r\nSubject: Quartalszahlen\r\n\r\nAnbei die Zahlen.\r\n."));
+                    Assert.Equal("250 OK", smtp.Send("From: Alice <alice@example.org>\r\nTo: Bob <bob@example.org>\r\nSubject: Quartalszahlen\r\n\r\nAnbei die Zahlen.\r\n..NET folgt.\r\n."));
                     Assert.Equal("221 Bye", smtp.Send("QUIT"));
                 }
 
@@ -54,8 +65,8 @@ namespace Tests
                 Assert.Equal("app-0", (string)json.ClientId);
                 Assert.Equal("alice@example.org", (string)json.Message.From.EmailAddress.Address);
                 Assert.Equal("bob@example.org", (string)json.Message.ToRecipients[0].EmailAddress.Address);
-                Assert.Equal("carol@example.org", (string)json.Message.BccRecipients[0].EmailAddress.Address);
-                Assert.Equal("Anbei die Zahlen.", (string)json.Message.Body.Content);
+                Assert.Equal("carol@example.org", (string)((IEnumerable<dynamic>)json.Message.BccRecipients).Single().EmailAddress.Address);
+                Assert.Equal("Anbei die Zahlen.\r\n.NET folgt.", (string)json.Message.Body.Content);
                 Assert.Empty(DataFolder.WaitFor(() => Directory.GetFiles(ConfigHelper.SENDDIR).Length == 0 ? new string[0] : null));
                 Assert.Contains("Email forwarded. From: alice@example.org", File.ReadAllText(ConfigHelper.GetLogFileName(DateTime.Now)));
             }
@@ -65,9 +76,18 @@ namespace Tests
         public void AdmitsOnlyWhitelistedClients()
         {
             using (RunningService.Start(2602, "10.0.0.0/8"))
-            using (var smtp = new SmtpTalk(2602))
             {
-                Assert.Equal("221 IP is not whitelisted", smtp.Greeting);
+                // Clients that are gone before their answer: the next one is still answered.
+                for (int i = 0; i < 3; i++)
+                {
+                    TcpClient gone = SmtpTalk.Connect(2602);
+                    gone.LingerState = new LingerOption(true, 0);
+                    gone.Close();
+                }
+                using (var smtp = new SmtpTalk(2602))
+                {
+                    Assert.Equal("221 IP is not whitelisted", smtp.Greeting);
+                }
             }
             using (RunningService.Start(2603, "127.0.0.0/8"))
             using (var smtp = new SmtpTalk(2603))
@@ -105,6 +125,9 @@ namespace Tests
                 Assert.All(Directory.GetFiles(DataFolder.Outbox), f => Assert.Equal("relay@example.org",
                     (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(f))["Message"]["From"]["EmailAddress"]["Address"]));
             }
+            // Stopping the service is no error to report.
+            Thread.Sleep(1000);
+            Assert.Equal(2, Directory.GetFiles(DataFolder.Outbox).Length);
         }
 
         /// <summary>Runs Uninstall as installutil does; returns the texts of the boxes it showed.</summary>

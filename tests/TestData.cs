@@ -92,10 +92,10 @@ namespace Tests
         readonly StreamReader reader;
         public string Greeting { get; }
 
-        public SmtpTalk(int port)
+        /// <summary>Connects as soon as the service listens: it opens its port on a task of its own, shortly after OnDebug returns.</summary>
+        public static TcpClient Connect(int port)
         {
-            // The service opens its port on a task of its own, shortly after OnDebug returns.
-            client = DataFolder.WaitFor(() =>
+            return DataFolder.WaitFor(() =>
             {
                 try
                 {
@@ -106,6 +106,11 @@ namespace Tests
                     return null;
                 }
             });
+        }
+
+        public SmtpTalk(int port)
+        {
+            client = Connect(port);
             client.ReceiveTimeout = 10000;
             reader = new StreamReader(client.GetStream());
             Greeting = reader.ReadLine();

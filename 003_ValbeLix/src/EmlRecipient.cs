@@ -67,27 +67,36 @@ namespace ValbeLix
 
                     if (acceptedClient != null)
                     {
-                        if (IsIpinList(acceptedClient.Client.RemoteEndPoint.ToString().Split(':')[0]))
+                        try
                         {
-                            Task.Run(() =>
+                            if (IsIpinList(acceptedClient.Client.RemoteEndPoint.ToString().Split(':')[0]))
                             {
-                                using (TcpClient connectedClient = acceptedClient)
+                                Task.Run(() =>
                                 {
-                                    new SMTPServer(_logger, connectedClient)
+                                    using (TcpClient connectedClient = acceptedClient)
                                     {
-                                        ErrorHandler = (args) =>
+                                        new SMTPServer(_logger, connectedClient)
                                         {
-                                            _errorHandler.HandleError(args.Item1, args.Item2);
-                                        }
-                                    }.Run();
-                                }
-                            });
+                                            ErrorHandler = (args) =>
+                                            {
+                                                _errorHandler.HandleError(args.Item1, args.Item2);
+                                            }
+                                        }.Run();
+                                    }
+                                });
+                            }
+                            else
+                            {
+                                string output = "221 IP is not whitelisted" + "\r\n";
+                                _logger.Instance.WriteToLog(EventLogEntryType.Information, output);
+                                acceptedClient.GetStream().Write(Encoding.ASCII.GetBytes(output), 0, output.Length);
+                                acceptedClient.Close();
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            string output = "221 IP is not whitelisted" + "\r\n";
-                            _logger.Instance.WriteToLog(EventLogEntryType.Information, output);
-                            acceptedClient.GetStream().Write(Encoding.ASCII.GetBytes(output), 0, output.Length);
+                            // A client that leaves before it is answered ends only its own connection.
+                            _logger.Instance.WriteToLog(EventLogEntryType.Warning, $"Connection closed by the client: {ex.Message}");
                             acceptedClient.Close();
                         }
                     }
@@ -95,7 +104,7 @@ namespace ValbeLix
                     Thread.Sleep(10);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!StopWork)
             {
                 _errorHandler.HandleError(ex);
             }

@@ -1,10 +1,10 @@
 /*
  * Polls the send folder in a loop, turns each saved email file into a Graph message and forwards
- * it through the send handler. Each file gets a job id, either taken from its file name or freshly
- * created. A recorded sender/recipients pair looked up by that id overrides the parsed From and
- * splits the recipients into To and Bcc. A missing body is refilled by a second parser before
- * sending. A successful send deletes the file and clears its error, while any exception goes to
- * the error handler, and the loop sleeps between passes until StopWork is set.
+ * it through the send handler. Each file's job id is the part of its name before the first
+ * underscore, or the whole name. A recorded sender/recipients pair looked up by that id overrides
+ * the parsed From and splits the recipients into To and Bcc. A missing body is refilled by a
+ * second parser before sending. A successful send deletes the file and clears its error, while any
+ * exception goes to the error handler, and the loop sleeps between passes until StopWork is set.
  */
 using System;
 using System.Collections.Generic;
@@ -45,9 +45,9 @@ namespace ValbeLix
                 foreach (string file in files)
                 {
                     string filename = Path.GetFileName(file); // get name of the file
-                    // A fresh id is generated for every file, then replaced below when the file
-                    // name carries one.
-                    string jobId = ConfigHelper.CreteJobid(); // create new job id
+                    // A file whose name carries no id keeps its name as the id on every pass, so
+                    // its failures count up; a name that carries one is taken below.
+                    string jobId = filename;
                     string jobIdStr = String.Format(ConfigHelper.JOBIDSTR, jobId);
                     if (filename.Contains('_'))
                     {

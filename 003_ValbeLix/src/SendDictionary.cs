@@ -13,7 +13,7 @@ namespace ValbeLix
         static readonly object dictionaryLock = new object();
         static Dictionary<string, FromToPair> keyValuePairs = new Dictionary<string, FromToPair>();
 
-        public static bool HasPairs { get { return keyValuePairs.Any();} }
+        public static bool HasPairs { get { lock (dictionaryLock) { return keyValuePairs.Any(); } } }
 
         public static void AddPair(string id, string from, string to)
         {

@@ -149,7 +149,7 @@ namespace ValbeLix
                     }
                     if (i < 0)
                     {
-                        break;
+                        throw new Exception("Service did not start in time!");
                     }
                     i--;
                 }
@@ -213,7 +213,9 @@ namespace ValbeLix
             System.Management.ManagementObjectSearcher wmiService;
             wmiService = new System.Management.ManagementObjectSearcher(@"SELECT * FROM Win32_Service ");
 
-            foreach (System.Management.ManagementObject service in wmiService.Get())
+            using (wmiService)
+            using (System.Management.ManagementObjectCollection services = wmiService.Get())
+            foreach (System.Management.ManagementObject service in services)
             {
                 var name = service["Name"] as string;
                 if (name.CompareTo(ConfigHelper.SERVICE_NAME) == 0)

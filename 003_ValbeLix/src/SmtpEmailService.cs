@@ -23,7 +23,7 @@ namespace ValbeLix
         {
             InitializeComponent();
 
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             try
             {
                 if (!EventLog.SourceExists(ServiceName))
@@ -168,16 +168,17 @@ namespace ValbeLix
                 {
                     if (Tasks[i] != null)
                     {
-                        if (Tasks[i].Status != TaskStatus.Running && !StopWorking)
+                        if (Tasks[i].IsCompleted && !StopWorking)
                         {
-                            Tasks[i].Start();
+                            // A task that has ended can't be started again: a new one is made on the next pass.
+                            Tasks[i] = null;
                         }
                     }
                     else
                     {
                         Tasks[i] = i == 0
-                            ? Task.Factory.StartNew(_emlRecipient.ReceivingIdle)
-                            : Task.Factory.StartNew(_emlSender.SendIdle);
+                            ? Task.Factory.StartNew(() => _emlRecipient.ReceivingIdle())
+                            : Task.Factory.StartNew(() => _emlSender.SendIdle());
                     }
                 }
                 Thread.Sleep(5000);

@@ -54,6 +54,7 @@ namespace ValbeLix
                     inputLine = Read();
                     if (inputLine.Length > 0)
                     {
+                        _readcount = 0;
                         _logger.Instance.WriteToLog(EventLogEntryType.Information, string.Format("{0} Receive: {1}", _jobIDStr, inputLine));
                         if ((inputLine.ToString().ToUpper().StartsWith("QUIT")) ||
                             (inputLine.ToString().ToUpper().StartsWith("CLOSE")) ||
@@ -108,6 +109,11 @@ namespace ValbeLix
                                 (inputLine.ToString().ToUpper().StartsWith("EXPN")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("VRFY")))
                         {
+                            if (inputLine.ToString().ToUpper().StartsWith("RSET"))
+                            {
+                                _fromAlt = string.Empty;
+                                _toAlt = string.Empty;
+                            }
                             WriteOK();
                         }
                         else 
@@ -131,7 +137,7 @@ namespace ValbeLix
             }
             catch (Exception ex)
             {
-                ErrorHandler.Invoke((ex, _jobIDStr));
+                ErrorHandler?.Invoke((ex, _jobIDStr));
                 try
                 {
                     Write("550 " + ex.Message);
@@ -287,7 +293,10 @@ namespace ValbeLix
                     }
 
                     byte[] b = ms.ToArray();
-                    return b.Take(b.Length - 5).ToArray();
+                    // The client doubled the dot at the start of a line (RFC 5321, 4.5.2); one is taken off again.
+                    Encoding latin1 = Encoding.GetEncoding(28591);
+                    string data = latin1.GetString(b.Take(b.Length - 5).ToArray()).Replace("\r\n..", "\r\n.");
+                    return latin1.GetBytes(data.StartsWith("..") ? data.Substring(1) : data);
                 }
             }
             return null;

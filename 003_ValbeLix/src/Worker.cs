@@ -71,6 +71,7 @@ namespace ValbeLix
                     else
                     {
                         new SMTPServer(_logger, client, _graphService, _config.ConfigModel.DontDeleteEmails).Write("221 IP ist nicht in Whitelist");
+                        client.Close();
                     }
 
                     Thread.Sleep(100);
