@@ -81,6 +81,9 @@ namespace Tests
                 Assert.Equal("2526", port.Text);
                 window.Do(() => port.Text = "abc");
                 Assert.Equal("", port.Text);
+                // From the cleared box, up goes on from the last port.
+                window.Click("portUpBtn");
+                Assert.Equal("2527", port.Text);
             }
         }
 

@@ -125,7 +125,7 @@ namespace TalroTia
         private void StartUpdate()
         {
             Process p = new Process();
-            p.StartInfo.FileName = System.Environment.CurrentDirectory + @"\ITBUpdater.exe";
+            p.StartInfo.FileName = Application.StartupPath + @"\ITBUpdater.exe";
             p.StartInfo.Arguments = "SmtpRelay " + ConfigHelper.VERSION.Split('.')[0] + " " + ConfigHelper.VERSION.Split('.')[1] + " " + ConfigHelper.VERSION.Split('.')[2];
             p.Start();
         }
@@ -142,9 +142,9 @@ namespace TalroTia
             {
                 this.logTxt.Text = File.ReadAllText(ConfigHelper.GetLogFileName(DateTime.Now));
             }
-            catch
+            catch (Exception ex)
             {
-                this.logTxt.Text = "noch kein Log vorhanden.";
+                this.logTxt.Text = File.Exists(ConfigHelper.GetLogFileName(DateTime.Now)) ? "Fehler beim laden des Logs: " + ex.Message : "noch kein Log vorhanden.";
             }
         }
 
@@ -358,12 +358,12 @@ namespace TalroTia
 
         private void portUpBtn_Click(object sender, EventArgs e)
         {
-            this.portTxt.Text = (Convert.ToInt32(this.portTxt.Text) + 1).ToString();
+            this.portTxt.Text = (Convert.ToInt32(_config.ConfigModel.Port) + 1).ToString();
         }
 
         private void portDownBtn_Click(object sender, EventArgs e)
         {
-            this.portTxt.Text = (Convert.ToInt32(this.portTxt.Text) - 1).ToString();
+            this.portTxt.Text = (Convert.ToInt32(_config.ConfigModel.Port) - 1).ToString();
         }
 
         #region ErrorMailTo placeholder
