@@ -60,7 +60,7 @@ namespace TelsaNex
 
 		public static string CreteJobid()
 		{
-			return (DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString()+ DateTime.Now.Millisecond.ToString());
+			return DateTime.Now.ToString("HHmmssfff");
 		}
 		public  static string JOBIDSTR = "JobId:<{0}> ";
 
