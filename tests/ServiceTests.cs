@@ -107,7 +107,8 @@ namespace Tests
                 string report = DataFolder.WaitForOutbox("<Fehler>", "No sender available", "E-Mail.eml");
                 Assert.NotNull(report);
                 Assert.Contains("admin@example.org", report);
-                Assert.True(File.Exists(Path.Combine(ConfigHelper.ERRDIR, "4711_buff.eml")));
+                // The report goes out before the file is moved.
+                Assert.NotNull(DataFolder.WaitFor(() => File.Exists(Path.Combine(ConfigHelper.ERRDIR, "4711_buff.eml")) ? "" : null));
                 Assert.False(File.Exists(Path.Combine(ConfigHelper.SENDDIR, "4711_buff.eml")));
 
                 // An empty envelope sender passes the relay's checks; Graph refuses to send on behalf of nobody.
@@ -121,7 +122,7 @@ namespace Tests
                     smtp.Send("QUIT");
                 }
                 Assert.NotNull(DataFolder.WaitForOutbox("<Fehler>", "no sender address", "E-Mail.eml"));
-                Assert.Single(Directory.GetFiles(ConfigHelper.ERRDIR, "*#0_buff.eml"));
+                Assert.NotNull(DataFolder.WaitFor(() => Directory.GetFiles(ConfigHelper.ERRDIR, "*#0_buff.eml").SingleOrDefault()));
                 Assert.All(Directory.GetFiles(DataFolder.Outbox), f => Assert.Equal("relay@example.org",
                     (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(f))["Message"]["From"]["EmailAddress"]["Address"]));
             }
