@@ -138,13 +138,14 @@ namespace TalroTia
                 return;
             }
 
+            string logFile = ConfigHelper.GetLogFileName(DateTime.Now);
             try
             {
-                this.logTxt.Text = File.ReadAllText(ConfigHelper.GetLogFileName(DateTime.Now));
+                this.logTxt.Text = File.ReadAllText(logFile);
             }
             catch (Exception ex)
             {
-                this.logTxt.Text = File.Exists(ConfigHelper.GetLogFileName(DateTime.Now)) ? "Fehler beim laden des Logs: " + ex.Message : "noch kein Log vorhanden.";
+                this.logTxt.Text = File.Exists(logFile) ? "Fehler beim laden des Logs: " + ex.Message : "noch kein Log vorhanden.";
             }
         }
 
