@@ -58,7 +58,7 @@ namespace TelsaNex
 			}
 		}
 
-		public static string CreteJobid()
+		public static string CreateJobId()
 		{
 			return DateTime.Now.ToString("HHmmssfff");
 		}

@@ -24,7 +24,7 @@ namespace ValbeLix
     class EmlSendHandler : IEmlSendHandler
     {
         private LoggerLibrary.ILogger _logger;
-        private int _servicIndex;
+        private int _serviceIndex;
         private int _maxIndex;
         private List<IGraphService> _graphServices;
         /// <summary>
@@ -59,9 +59,9 @@ namespace ValbeLix
                 // apps and two marked, the current index is tried.
                 if (ThrottledIndexes.Count() < _maxIndex + 1)
                 {
-                    if (!IsIndexThrottled(_servicIndex))
+                    if (!IsIndexThrottled(_serviceIndex))
                     {
-                        await _graphServices[_servicIndex].ApplicationClient().CreateEmailAndSendAnyUserAsync(message);
+                        await _graphServices[_serviceIndex].ApplicationClient().CreateEmailAndSendAnyUserAsync(message);
                     }
                     else
                     {
@@ -87,25 +87,25 @@ namespace ValbeLix
                 {
                     // Other errors are wrapped with the app index and passed to the caller, and
                     // the finally block still moves on to the next app.
-                    throw new Exception($"App_{_servicIndex}: Error sending the email", ex);
+                    throw new Exception($"App_{_serviceIndex}: Error sending the email", ex);
                 }
             }
             finally
             {
                 // With three apps the index runs 0, 1, 2 and then back to 0.
-                _servicIndex = _servicIndex < _maxIndex ? _servicIndex + 1 : 0;
+                _serviceIndex = _serviceIndex < _maxIndex ? _serviceIndex + 1 : 0;
             }
 
             return success;
         }
 
-        private bool IsIndexThrottled(int servicIndex)
+        private bool IsIndexThrottled(int serviceIndex)
         {
-            if (ThrottledIndexes.ContainsKey(servicIndex))
+            if (ThrottledIndexes.ContainsKey(serviceIndex))
             {
-                if (ThrottledIndexes[servicIndex] < DateTime.Now)
+                if (ThrottledIndexes[serviceIndex] < DateTime.Now)
                 {
-                    ThrottledIndexes.Remove(servicIndex);
+                    ThrottledIndexes.Remove(serviceIndex);
                     return false;
                 }
 
@@ -124,9 +124,9 @@ namespace ValbeLix
 
             if (ex.Message.Contains("ApplicationThrottled"))
             {
-                // The finally block has not run yet, so _servicIndex still points at the app that
+                // The finally block has not run yet, so _serviceIndex still points at the app that
                 // failed.
-                ThrottledIndexes.Add(_servicIndex, DateTime.Now.AddMinutes(30d));
+                ThrottledIndexes.Add(_serviceIndex, DateTime.Now.AddMinutes(30d));
                 return true;
             }
 

@@ -192,7 +192,7 @@ namespace ValbeLix
         /// </summary>
         internal static Message CreateErrorMessage(string message, string from, string[] to, bool whileSend, int size = 0, byte[] contentBytes = null)
         {
-            string message_ = whileSend? "Die E-Mail im Anhang verursachte folgenden Fehler: \n\r" : "Beim empfangen der E-Mail ist folgender Fehler aufgetreten: \n\r";
+            string intro = whileSend? "Die E-Mail im Anhang verursachte folgenden Fehler: \n\r" : "Beim empfangen der E-Mail ist folgender Fehler aufgetreten: \n\r";
             string subject = whileSend ? " - beim Weiterleiten" : " - beim Empfang";
 
             var errMessage = new Message
@@ -200,7 +200,7 @@ namespace ValbeLix
                 Body = new ItemBody
                 {
                     ContentType = BodyType.Text,
-                    Content = message_ + message
+                    Content = intro + message
                 },
                 Subject = $"<Fehler> SMTPviaGraphAPI-Tool:{subject}",
                 From = new Recipient

@@ -18,7 +18,7 @@ namespace ValbeLix
             this.logger = logger;
             this.config = config;
         }
-        public void RemiderIdle()
+        public void ReminderIdle()
         {
             while (!stopwork)
             {

@@ -13,7 +13,7 @@ namespace ValbeLix
 {
     public interface IKeyReminder
     {
-        void RemiderIdle();
+        void ReminderIdle();
     }
     public class KeyReminder : BaseIdleTask, IKeyReminder
     {
@@ -24,7 +24,7 @@ namespace ValbeLix
             _emlSendHandler = emlSendHandler;
         }
 
-        public void RemiderIdle()
+        public void ReminderIdle()
         {
             string jobIDStr = "keyreminder";
             string dummyName = jobIDStr + "_buff.eml";

@@ -81,7 +81,7 @@ namespace ValbeLix
             {
             }
 
-            string _currentUserLogFile = ConfigHelper.GetLogFileName(DateTime.Now);
+            string currentLogFile = ConfigHelper.GetLogFileName(DateTime.Now);
             bool fail = true;
             int counter = 0;
 
@@ -89,7 +89,7 @@ namespace ValbeLix
             {
                 try
                 {
-                    System.IO.File.AppendAllLines(_currentUserLogFile, new string[] { string.Format("<{0}>: {1}", DateTime.Now.ToShortTimeString(), e.Text) });
+                    System.IO.File.AppendAllLines(currentLogFile, new string[] { string.Format("<{0}>: {1}", DateTime.Now.ToShortTimeString(), e.Text) });
                     fail = false;
                 }
                 catch (Exception ex)
@@ -126,7 +126,7 @@ namespace ValbeLix
         {
             try
             {
-                Task.Factory.StartNew(_serviceContainer.KeyReminder.RemiderIdle);
+                Task.Factory.StartNew(_serviceContainer.KeyReminder.ReminderIdle);
                 Task.Factory.StartNew(TaskHandler);
             }
             catch (System.Exception ex)

@@ -15,7 +15,7 @@ namespace ValbeLix
     /// </summary>
     internal class SMTPServer
     {
-        private readonly string _jobId = ConfigHelper.CreteJobid();
+        private readonly string _jobId = ConfigHelper.CreateJobId();
         private string _jobIDStr = string.Empty;
         private TcpClient _client;
         private ILogger _logger;
@@ -154,9 +154,9 @@ namespace ValbeLix
             string buffFile = $"{_jobId}#{_mailID}";
             string buffFilename = buffFile + "_buff.eml";
             _logger.Instance.WriteToLog(EventLogEntryType.Information, $"{_jobIDStr}" + " Prepare to send. " + buffFilename);
-            string BuffFile = ConfigHelper.GetBuffPath(buffFilename);
+            string buffPath = ConfigHelper.GetBuffPath(buffFilename);
             SendDictionary.AddPair(buffFile, _fromAlt, _toAlt);
-            IOHelper.WriteAllBytes(BuffFile, _dataMsg);
+            IOHelper.WriteAllBytes(buffPath, _dataMsg);
         }
 
         private void PrepareForNextEmail()
@@ -219,7 +219,7 @@ namespace ValbeLix
         /// <returns>StringBuilder</returns>
         private StringBuilder Read()
         {
-            StringBuilder strBUlder = new StringBuilder();
+            StringBuilder stringBuilder = new StringBuilder();
             byte[] buffer = new byte[1024];
             int blockSize = 1024;
             int bytesToRead = blockSize;
@@ -239,7 +239,7 @@ namespace ValbeLix
                     totalBytesRead += bytesToRead;
                     if (bytesToRead > 0)
                     {
-                        strBUlder.Append(Encoding.UTF8.GetString(buffer, 0, bytesToRead));
+                        stringBuilder.Append(Encoding.UTF8.GetString(buffer, 0, bytesToRead));
                     }
                     else
                     {
@@ -264,7 +264,7 @@ namespace ValbeLix
 
             }
 
-            return strBUlder;
+            return stringBuilder;
         }
 
         /// <summary>
