@@ -45,16 +45,14 @@ namespace TelsaNex
 		
 		public static string GetLogFileName(DateTime dateTime)
 		{
-			string path = Path.Combine(ConfigHelper.LOGPATH, "log." + dateTime.ToString(@"dd.MM.yyyy") + ".txt" );
-			return path;
+			return Path.Combine(ConfigHelper.LOGPATH, "log." + dateTime.ToString(@"dd.MM.yyyy") + ".txt" );
 
 		}
 		public static string LOGPATH
 		{
 			get
 			{
-				string path = DIRECTORY + "\\logs";
-				return path;
+				return DIRECTORY + "\\logs";
 			}
 		}
 
@@ -68,8 +66,7 @@ namespace TelsaNex
 		{
 			get
 			{
-				string path = DIRECTORY + "\\err";
-				return path;
+				return DIRECTORY + "\\err";
 			}
 		}
 
@@ -82,8 +79,7 @@ namespace TelsaNex
 		{
 			get
 			{
-				string path = DIRECTORY + "\\send";
-				return path;
+				return DIRECTORY + "\\send";
 			}
 		}
 

@@ -57,7 +57,6 @@ namespace ValbeLix
                         jobIdStr = String.Format(ConfigHelper.JOBIDSTR, jobId);
                     }
 
-                    var errfileend = Path.Combine(ConfigHelper.ERRDIR, filename);
                     try
                     {
                         // parse file and load it to a message
@@ -134,8 +133,7 @@ namespace ValbeLix
                                 MimeReader mimeReader = new MimeReader();
                                 var msg = mimeReader.GetEmail(file);
                                 // A null parse result sets Content to null instead of throwing.
-                                var val = msg?.Body; // takes body even if it is empty
-                                graphMessage.Body.Content = val;
+                                graphMessage.Body.Content = msg?.Body; // takes body even if it is empty
                             }
                             catch (Exception ex)
                             {

@@ -230,7 +230,7 @@ namespace ValbeLix
         /// </summary>
         internal static Message CreateKeyDueDateReminderMessage(string from, string[] to, int daysleft)
         {
-            var message = new Message
+            return new Message
             {
                 Body = new ItemBody
                 {
@@ -249,8 +249,6 @@ namespace ValbeLix
                 },
                 ToRecipients = CreateRecipientList(to)
             };
-
-            return message;
         }
 
         /// <summary>
@@ -283,7 +281,7 @@ namespace ValbeLix
         {
             // The @odata.type entry tells Graph to treat the object as a file attachment and not
             // as some other attachment kind.
-            FileAttachment fileAttachment = new FileAttachment
+            return new FileAttachment
             {
                 AdditionalData = new Dictionary<string, object>()
                 {
@@ -294,8 +292,6 @@ namespace ValbeLix
                 ContentBytes = contentBytes,
                 Id = Guid.Empty.ToString()
             };
-
-            return fileAttachment;
         }
     }
 }

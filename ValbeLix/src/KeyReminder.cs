@@ -27,8 +27,6 @@ namespace ValbeLix
         public void ReminderIdle()
         {
             string jobIDStr = "keyreminder";
-            string dummyName = jobIDStr + "_buff.eml";
-            string buffFile = Path.Combine(ConfigHelper.SENDDIR, dummyName);
             // Starts as today, so no reminder goes out on the day the loop starts; after that at
             // most one goes out per calendar day.
             DateTime lastMessage = DateTime.Today;
