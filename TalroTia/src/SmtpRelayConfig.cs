@@ -19,8 +19,8 @@ namespace TalroTia
         SmtpEmailServiceConfig _config;
         ServiceProtocol _serviceProtocol;
         AzureAppRegistrationService appRegistrationService;
-        const string BTNTXT1 = "Mit Azure verknüpfen";
-        const string BTNTXT2 = "Verknüpfung aufheben";
+        const string LINKBTNTXT = "Mit Azure verknüpfen";
+        const string UNLINKBTNTXT = "Verknüpfung aufheben";
         const string TOTXTPLACEHOLDER = "Mehrere durch ; getrennt";
 
         private System.ComponentModel.IContainer components = null;
@@ -115,7 +115,7 @@ namespace TalroTia
             if (paths.Length > 0)
             {
                 appRegistrationService = new AzureAppRegistrationService(paths, "BELSAVEL-SmtpEmailRelayService", "organizations");
-                azureBtn.Text = BTNTXT2;
+                azureBtn.Text = UNLINKBTNTXT;
                 azureBtn.Click -= createApp_Click;
                 azureBtn.Click += deleteApp_Click;
 
@@ -236,7 +236,7 @@ namespace TalroTia
                     WindowHandler.ShowWindow(new WebBrowser(p));
                 }
 
-                azureBtn.Text = BTNTXT2;
+                azureBtn.Text = UNLINKBTNTXT;
                 azureBtn.Click -= createApp_Click;
                 azureBtn.Click += deleteApp_Click;
             }
@@ -247,7 +247,7 @@ namespace TalroTia
             var result = await appRegistrationService.DeleteAppinAzuerAsync(this);
             if (result[0])
             {
-                azureBtn.Text = BTNTXT1;
+                azureBtn.Text = LINKBTNTXT;
                 azureBtn.Click -= deleteApp_Click;
                 azureBtn.Click += createApp_Click;
                 System.Windows.Forms.MessageBox.Show("Alle Appverknüpfungen aus Azure AD entfernt.");
@@ -471,7 +471,7 @@ namespace TalroTia
             this.azureBtn.Name = "azureBtn";
             this.azureBtn.Size = new System.Drawing.Size(339, 66);
             this.azureBtn.TabIndex = 7;
-            this.azureBtn.Text = BTNTXT1;
+            this.azureBtn.Text = LINKBTNTXT;
             this.azureBtn.UseVisualStyleBackColor = true;
             this.azureBtn.Click += new System.EventHandler(this.createApp_Click);
             // 

@@ -25,7 +25,7 @@ namespace ValbeLix
     public class ErrorHandler : IErrorHandler
     {
         private LoggerLibrary.ILogger _logger;
-        private IEmlSendHandler _emlSender;
+        private IEmlSendHandler _emlSendHandler;
         private string _fromErrMail;
         private string[] _toErrMail;
         private string _errDir;
@@ -37,7 +37,7 @@ namespace ValbeLix
         private Dictionary<string, int> _errors = new Dictionary<string, int>();
         private int DELAYCOUNT = 5;
 
-        public ErrorHandler(LoggerLibrary.ILogger logger,ISmtpEmailServiceConfig config,IEmlSendHandler emlSender)
+        public ErrorHandler(LoggerLibrary.ILogger logger,ISmtpEmailServiceConfig config,IEmlSendHandler emlSendHandler)
         {
             _logger = logger;
             // The recipients setting is split on semicolons. Split never returns an empty array,
@@ -45,7 +45,7 @@ namespace ValbeLix
             // error mails off in both HandleError overloads.
             _toErrMail = config.ConfigModel.ErrorMailTo.Split(';');
             _fromErrMail = config.ConfigModel.ErrorMailFrom;
-            _emlSender = emlSender;
+            _emlSendHandler = emlSendHandler;
             _errDir = ConfigHelper.ERRDIR;
             _buffDir = ConfigHelper.SENDDIR;
         }
@@ -147,7 +147,7 @@ namespace ValbeLix
                 // Blocks on the async send. A failure arrives wrapped in an AggregateException and
                 // is logged with its inner exceptions instead of being rethrown. A false result is
                 // not logged.
-                var sendSuccess = _emlSender.SendEmailAsync(message).Result;
+                var sendSuccess = _emlSendHandler.SendEmailAsync(message).Result;
                 if (sendSuccess) _logger.Instance.WriteToLog(EventLogEntryType.Information, "Error email sent.");
             }
             catch (Exception ex) {

@@ -97,8 +97,8 @@ namespace ValbeLix
                         }
                         else if (inputLine.ToString().ToUpper().StartsWith("MAIL FROM"))
                         {
-                            string toSend = inputLine.ToString().Split(new char[] { ':' })[1];
-                            _fromAlt = toSend.Trim(new char[] { ' ', '<', '>', '\n', '\r' });
+                            string sender = inputLine.ToString().Split(new char[] { ':' })[1];
+                            _fromAlt = sender.Trim(new char[] { ' ', '<', '>', '\n', '\r' });
                             WriteOK();
                         }
                         else if ((inputLine.ToString().ToUpper().StartsWith("EHLO")) ||
