@@ -101,19 +101,19 @@ namespace ValbeLix
                             _fromAlt = sender.Trim(new char[] { ' ', '<', '>', '\n', '\r' });
                             WriteOK();
                         }
+                        else if (inputLine.ToString().ToUpper().StartsWith("RSET"))
+                        {
+                            _fromAlt = string.Empty;
+                            _toAlt = string.Empty;
+                            WriteOK();
+                        }
                         else if ((inputLine.ToString().ToUpper().StartsWith("EHLO")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("HELO")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("NOOP")) ||
-                                (inputLine.ToString().ToUpper().StartsWith("RSET")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("MAIL")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("EXPN")) ||
                                 (inputLine.ToString().ToUpper().StartsWith("VRFY")))
                         {
-                            if (inputLine.ToString().ToUpper().StartsWith("RSET"))
-                            {
-                                _fromAlt = string.Empty;
-                                _toAlt = string.Empty;
-                            }
                             WriteOK();
                         }
                         else 
