@@ -20,14 +20,14 @@ namespace ValbeLix.DependencyInjection
 
             Bind<IGetGraphServices>().ToMethod(c =>
             {
-                GraphServiceList l = new GraphServiceList();
+                GraphServiceList graphServices = new GraphServiceList();
                 foreach (string applicationPath in ConfigHelper.ApplicationPaths)
                 {
-                    GraphService gS = new GraphService(applicationPath);
-                    gS.InitApplicationClient();
-                    l.Add(gS);
+                    GraphService graphService = new GraphService(applicationPath);
+                    graphService.InitApplicationClient();
+                    graphServices.Add(graphService);
                 }
-                return l;
+                return graphServices;
             });
         }
     }
