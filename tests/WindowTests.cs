@@ -223,8 +223,8 @@ namespace Tests
             try
             {
                 // Environment.Exit from the update task now and then makes Mono abort in its own
-                // shutdown (exit code 134), after the updater has started; so only the end is checked.
-                Assert.NotEqual(-1, RunWindow("- Update Yes"));
+                // shutdown (exit code 134), after the updater has started; so that code counts as well.
+                Assert.Contains(RunWindow("- Update Yes"), new[] { 0, 134 });
                 string report = DataFolder.WaitFor(() => File.Exists(updaterLog) ? File.ReadAllText(updaterLog) : null);
                 Assert.Contains("update of SmtpRelay from version 2.0.27", report);
             }
